@@ -274,9 +274,9 @@ namespace MenuOverhaul
 
             // In the panel's space, right of the rows, from the first row's top to the
             // last row's bottom.
-            slots[0].Root.transform.GetWorldCorners(corners);
+            ((RectTransform)slots[0].Root.transform).GetWorldCorners(corners);
             var top = barRoot.InverseTransformPoint(corners[2]);       // top-right of the first row
-            slots[Slots - 1].Root.transform.GetWorldCorners(corners);
+            ((RectTransform)slots[Slots - 1].Root.transform).GetWorldCorners(corners);
             var bottom = barRoot.InverseTransformPoint(corners[3]);    // bottom-right of the last
             float h = Mathf.Max(top.y - bottom.y, 1f);
 
