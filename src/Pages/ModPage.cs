@@ -107,8 +107,9 @@ namespace MenuOverhaul
             // Keybindings and everything above it move up, everything below moves down,
             // and the new button takes the gap under Keybindings.
             float gapY = ((RectTransform)keybindings).anchoredPosition.y;
-            foreach (RectTransform r in buttons)
+            foreach (Transform t in buttons)
             {
+                var r = t as RectTransform;
                 if (r == null) continue;
                 var p = r.anchoredPosition;
                 p.y += p.y >= gapY - 1f ? 40f : -40f;

@@ -173,3 +173,6 @@ public class SelectMe : MonoBehaviour
         es.SetSelectedGameObject(gameObject);
     }
 }
+
+// The game's own white-text-on-hover for a button; the mod only looks for it.
+public class WhiteTextOnHover : MonoBehaviour { }
