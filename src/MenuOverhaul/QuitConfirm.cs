@@ -51,7 +51,7 @@ namespace MenuOverhaul
                 finally { confirmed = false; }
             });
             button.navigation = b.navigation;
-            go.AddComponent<EditorUnconfirm>().Editor = quit;
+            (go.GetComponent<EditorUnconfirm>() ?? go.AddComponent<EditorUnconfirm>()).Editor = quit;
             sure = go;
         }
 

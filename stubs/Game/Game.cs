@@ -268,7 +268,7 @@ public static class Game
         }
 
         Transform list = Child(character.transform, "Weapons");
-        Transform[] slot = new Transform[36];
+        Transform[] slot = new Transform[41];
         for (int i = 0; i < slot.Length; i++)
         {
             slot[i] = Child(list, "Empty " + i);
@@ -313,6 +313,22 @@ public static class Game
         w.projectile = Projectile("SnakeBullet", 5f); w.projectile.AddComponent<SnakeAI>();
         w = Make(28, "Laser Mine", true, 1f, 3, 0f);
         w.projectile = Projectile("Laser", 0f); Child(w.projectile.transform, "Beam").gameObject.AddComponent<LaserRaycast>().damage = 50f;
+        Make(8, "Shield", false, 0f, 0, 0f);
+        w = Make(14, "Ball Gun", true, 0.6f, 5, 30f);
+        w.projectile = Projectile("Ball", 0f); w.projectile.AddComponent<BluntCollision>();
+        Make(27, "Glue Gun", true, 0f, 8, 10f).projectile = Projectile("Glue", 0f);
+        w = Make(29, "Beam Sword", false, 0.5f, 0, 0f);
+        w.gameObject.AddComponent<PunchForce>().damageMultiplier = 2f; w.gameObject.AddComponent<Shoot>(); w.projectile = Projectile("SwordBeam", 20f);
+        // Shots that do their harm through what they leave behind.
+        GameObject Leaves(int i, string name)
+        {
+            Weapon s = Make(i, name, true, 1f, 3, 40f);
+            s.projectile = Projectile(name + " Shot", 0f);
+            return s.projectile.AddComponent<SpawnObjectOnCollision>().objectToSpawn = Projectile(name + " Spawn", 0f);
+        }
+        Leaves(21, "Stasis Gun").AddComponent<TriggerDamage>().damagePerSecond = 40f;
+        Leaves(23, "Fire Gun").AddComponent<AddFire>();
+        Leaves(40, "Spike Gun").AddComponent<ProjectileCollision>().damage = 8f;
         w = Make(35, "Lava Beam", true, 0f, 0, 0f);
         w.isEnergyBased = true; w.secondsOfUse = 4f; Child(w.transform, "Beam").gameObject.AddComponent<TriggerDamage>().damagePerSecond = 60f;
         return character;
@@ -351,6 +367,7 @@ public static class Game
         RectTransform options = Fill(page, inner);
         Title(options, title);
         grid = Rect(options, "Grid", 0f, -20f, 800f, 560f);
+        grid.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 4f;
         return page;
     }
 

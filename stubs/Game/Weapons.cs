@@ -34,6 +34,7 @@ public class LaserRaycast : MonoBehaviour { public float damage; }
 public class ProjectileCollision : MonoBehaviour { public float damage; }
 public class Explosion : MonoBehaviour { public float damage; }
 public class AddFire : MonoBehaviour { }
+public class SpawnObjectOnCollision : MonoBehaviour { public GameObject objectToSpawn; }
 public class BluntCollision : MonoBehaviour { }
 public class Head : MonoBehaviour { }
 public class BodyPart : MonoBehaviour { public float multiplier = 1f; }

@@ -272,6 +272,34 @@ public class LayoutElement : UIBehaviour
     public float flexibleHeight { get; set; } = -1f;
 }
 
+// Stacks its active children from the top, centred, in sibling order, at their sizeDelta (child size control off);
+// laid out before the canvases render, as Unity's layout rebuild.
+public class VerticalLayoutGroup : UIBehaviour
+{
+    static readonly HashSet<VerticalLayoutGroup> groups = new HashSet<VerticalLayoutGroup>();
+    static VerticalLayoutGroup() { Canvas.willRenderCanvases += () => { foreach (var g in new List<VerticalLayoutGroup>(groups)) if (g != null) g.SetLayoutVertical(); }; }
+
+    public float spacing { get; set; }
+
+    protected override void OnEnable() { base.OnEnable(); groups.Add(this); }
+    protected override void OnDisable() { groups.Remove(this); base.OnDisable(); }
+
+    public void SetLayoutVertical()
+    {
+        float y = 0f;
+        foreach (Transform t in transform)
+        {
+            var r = t as RectTransform;
+            var le = t.GetComponent<LayoutElement>();
+            if (r == null || !t.gameObject.activeSelf || (le != null && le.ignoreLayout)) continue;
+            var size = r.sizeDelta;
+            r.anchorMin = r.anchorMax = new Vector2(0.5f, 1f);
+            r.anchoredPosition = new Vector2((r.pivot.x - 0.5f) * size.x, -y - (1f - r.pivot.y) * size.y);
+            y += size.y + spacing;
+        }
+    }
+}
+
 [RequireComponent(typeof(RectTransform))]
 public class RectMask2D : UIBehaviour, ICanvasRaycastFilter
 {
