@@ -13,6 +13,7 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         private static readonly ManualLogSource log = Logging.Logger.CreateLogSource("BepInEx");
+        private static ManualLogSource unityLog;
 
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
         public static GameObject ManagerObject { get; private set; }
@@ -23,6 +24,12 @@ namespace BepInEx.Bootstrap
             Paths.SetRoot(bepinexRoot);
             Directory.CreateDirectory(Paths.ConfigPath);
             Directory.CreateDirectory(Paths.PluginPath);
+            // Unity's own log lines (exceptions among them) are passed on as the "Unity Log" source.
+            if (unityLog != null) return;
+            unityLog = Logging.Logger.CreateLogSource("Unity Log");
+            Application.logMessageReceived += (text, stack, type) => unityLog.Log(
+                type == LogType.Log ? LogLevel.Info : type == LogType.Warning ? LogLevel.Warning : LogLevel.Error,
+                type == LogType.Exception ? text + "\n" + stack : text);
         }
 
         // Loads the plug-ins of the given assemblies not loaded yet, dependencies first.

@@ -207,7 +207,6 @@ public class PauseManager : MonoBehaviour
         mapAnim.state1 = true;
         gameSettingsAnim.state1 = false;
         sinceTransition = 0f;
-        Select(Row(gameOptionsMenu, "Maps"));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -225,7 +224,6 @@ public class PauseManager : MonoBehaviour
         weaponAnim.state1 = true;
         gameSettingsAnim.state1 = false;
         sinceTransition = 0f;
-        Select(Row(gameOptionsMenu, "Weapons"));
     }
 
     private CodeStateAnimation[] Pages()
@@ -255,14 +253,6 @@ public class PauseManager : MonoBehaviour
     {
         KeybindingButtonHandler kb = keybindingMenu != null ? keybindingMenu.GetComponent<KeybindingButtonHandler>() : null;
         if (kb != null && kb.WaitingForInput) kb.ExitWaitingState();
-    }
-
-    private static GameObject Row(GameObject root, string row)
-    {
-        if (root == null) return null;
-        foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
-            if (t.name == row && t.Find("OptionsButton") != null) return t.Find("OptionsButton").gameObject;
-        return root;
     }
 
     // Selects the first live button on a page (never an arrow).
