@@ -99,6 +99,11 @@ public static class Game
         {
             if (names[i] == "EditorConfirmation") y += 40f;   // in the Editor button's place
             Button b = MakeButton(buttons, names[i], labels[i], 0f, y, 380f, 36f, pm, calls[i], Plate, Label);
+            // Each label shrinks to fit its box on its own.
+            TMP_Text l = b.GetComponentInChildren<TMP_Text>();
+            l.enableAutoSizing = true;
+            l.fontSizeMax = l.fontSize;
+            l.rectTransform.sizeDelta = new Vector2(150f, 36f);
             y -= 40f;
             if (names[i] == "Editor") editor = b;
             if (names[i] == "EditorConfirmation") confirm = b;

@@ -202,6 +202,10 @@ namespace MenuOverhaul.Tests
             Host.Press(pad, InputControlType.DPadDown);
             Host.Press(pad, InputControlType.Action1);
             Assert.Equal("GAME OPTIONS", Host.Text(pm.gameOptionsMenu.transform.Find("Options/GameObject")));
+            TMP_Text settings = pm.transform.Find("Menu/Mask/Buttons/GameSettings").GetComponentInChildren<TMP_Text>();
+            TMP_Text keybindings = pm.transform.Find("Menu/Mask/Buttons/Keybindings").GetComponentInChildren<TMP_Text>(true);
+            Assert.Equal(keybindings.fontSize, settings.fontSize);  // the smaller of the two
+            Assert.True(settings.fontSize < 24f && !settings.enableAutoSizing);
             Host.Press(pad, InputControlType.DPadUp);       // MAPS and BACK link up
             Assert.Equal("Back", Host.Selected.transform.parent.name);
             Host.Press(pad, InputControlType.DPadDown);
