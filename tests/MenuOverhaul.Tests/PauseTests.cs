@@ -193,14 +193,11 @@ namespace MenuOverhaul.Tests
             List<Controller> players = ControllerHandler.Instance.players.ToList();
             TreadMill tm = Object.FindObjectOfType<TreadMill>();
             foreach (Controller c in players) tm.AddPerson(c.GetComponent<CharacterInformation>());
-            List<string> errors = Errors(() =>
-            {
-                Host.Press(p2, Start);
-                Choose(p2, "DropOut");
-                InputManager.DetachDevice(p3);
-                Engine.Frames(5);
-            });
-            Assert.Empty(errors);
+            Host.Press(p2, Start);
+            Choose(p2, "DropOut");
+            InputManager.DetachDevice(p3);
+            Engine.Frames(5);
+            Assert.Empty(Host.Problems);
             Assert.Equal(players[0].GetComponent<CharacterInformation>(),
                 Traverse.Create(tm).Field<List<TreadmillPerson>>("treadmillPeople").Value.Single().info);
             Transform torso = players[0].transform.Find("Torso");
@@ -217,11 +214,9 @@ namespace MenuOverhaul.Tests
             Game.Start();
             Host.Press(p1, A);
             Host.Press(p2, A);
-            Assert.Empty(Errors(() =>
-            {
-                InputManager.DetachDevice(p1);
-                Engine.Frame();
-            }));
+            InputManager.DetachDevice(p1);
+            Engine.Frame();
+            Assert.Empty(Host.Problems);
             Assert.Same(p2, ControllerHandler.Instance.players.Single().PlayerActions.Device);
         }
 
@@ -244,17 +239,6 @@ namespace MenuOverhaul.Tests
             Input.SetMouseButton(0, false);
             Engine.Frame();
             Input.SetMousePosition(Vector3.zero);
-        }
-
-        // What the engine logs as a warning, an error or an exception while run runs.
-        private static List<string> Errors(System.Action run)
-        {
-            List<string> errors = new List<string>();
-            Application.LogCallback log = (m, s, t) => { if (t != LogType.Log) errors.Add(m); };
-            Application.logMessageReceived += log;
-            try { run(); }
-            finally { Application.logMessageReceived -= log; }
-            return errors;
         }
 
         private static TMP_Text Hint()
