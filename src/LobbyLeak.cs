@@ -9,17 +9,18 @@ namespace MenuOverhaul
     // A destroyed handler takes itself off instead of running.
     internal static class LobbyLeak
     {
+        private static readonly System.Reflection.MethodInfo detached = AccessTools.Method(typeof(ControllerHandler), "OnDeviceDetached");
+
         public static void Init()
         {
-            new Harmony(Plugin.Guid).Patch(AccessTools.Method(typeof(ControllerHandler), "OnDeviceDetached"),
+            new Harmony(Plugin.Guid).Patch(detached,
                 prefix: new HarmonyMethod(typeof(LobbyLeak), nameof(Prefix)));
         }
 
         private static bool Prefix(ControllerHandler __instance)
         {
             if (__instance != null) return true;
-            InputManager.OnDeviceDetached -= (Action<InputDevice>)Delegate.CreateDelegate(typeof(Action<InputDevice>), __instance,
-                AccessTools.Method(typeof(ControllerHandler), "OnDeviceDetached"));
+            InputManager.OnDeviceDetached -= (Action<InputDevice>)Delegate.CreateDelegate(typeof(Action<InputDevice>), __instance, detached);
             return false;
         }
     }
