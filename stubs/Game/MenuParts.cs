@@ -105,7 +105,7 @@ public class OptionsButton : MonoBehaviour
     }
 }
 
-// Left/right arrow of an options page: selecting it steps the last options button and hands the selection back.
+// Left/right arrow of an options page: keeps the last options button and sits beside it; a click steps it.
 public class ArrowHandler : MonoBehaviour
 {
     public bool right;
@@ -124,30 +124,18 @@ public class ArrowHandler : MonoBehaviour
     {
         EventSystem es = EventSystem.current;
         GameObject sel = es != null ? es.currentSelectedGameObject : null;
-        if (sel == null) return;
-        if (sel != gameObject)
-        {
-            OptionsButton b = sel.GetComponent<OptionsButton>();
-            if (b == null) return;
-            lastOptionsButton = b;
-            // The arrows sit beside the row being edited.
-            Transform group = transform.parent;
-            if (group != null && group.parent != null && b.transform.IsChildOf(group.parent))
-                group.position = new Vector3(group.position.x, b.transform.position.y, group.position.z);
-            return;
-        }
-        if (lastOptionsButton == null) return;
-        es.SetSelectedGameObject(lastOptionsButton.gameObject);
-        Step();
+        if (sel == null || sel == gameObject) return;   // a selected arrow just stays selected
+        OptionsButton b = sel.GetComponent<OptionsButton>();
+        if (b == null) return;
+        lastOptionsButton = b;
+        // The arrows sit beside the row being edited.
+        Transform group = transform.parent;
+        if (group != null && group.parent != null && b.transform.IsChildOf(group.parent))
+            group.position = new Vector3(group.position.x, b.transform.position.y, group.position.z);
     }
 
     // A mouse click on the arrow.
     public void Click()
-    {
-        Step();
-    }
-
-    private void Step()
     {
         if (lastOptionsButton == null || lastOptionsButton.Locked) return;
         if (pause != null) pause.sinceTransition = 0f;

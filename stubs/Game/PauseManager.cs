@@ -186,8 +186,11 @@ public class PauseManager : MonoBehaviour
         if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(confirm.gameObject);
     }
 
+    // Puts LEVEL EDITOR back in its confirmation's place, then closes the menu for the editor.
     public void EditorConfirm()
     {
+        pauseMenu.transform.Find("EditorConfirmation").gameObject.SetActive(false);
+        pauseMenu.transform.Find("Editor").gameObject.SetActive(true);
         Resume();
         Debug.Log("Level editor opened.");
     }

@@ -58,6 +58,11 @@ namespace MenuOverhaul.Tests
                 Host.Press(KeyCode.Escape);
                 Down("Editor");
                 Host.Press(KeyCode.Return);
+                Host.Press(KeyCode.Return);                 // the editor's own confirm leaves the menu
+                Assert.False(PauseManager.isPaused);
+                Host.Press(KeyCode.Escape);
+                Down("Editor");
+                Host.Press(KeyCode.Return);
                 Assert.Equal("EditorConfirmation", Host.Selected.name);
                 Host.Press(KeyCode.DownArrow);
                 Assert.True(Buttons(pm).Find("Editor").gameObject.activeSelf);
