@@ -169,9 +169,9 @@ public abstract class PausePage : MonoBehaviour
                 page = (PausePage)pm.gameObject.AddComponent(e.Type);
                 page.pause = pm;
                 page.openButton = PauseButtons.Add(pm, after, e.Type.Name, e.Label, page.Open);
-                after = page.openButton.transform;
                 page.BuildPage(e.Label);
                 page.Build();
+                after = page.openButton.transform;
                 live.Add(page);
             }
             catch (Exception ex)
@@ -179,6 +179,17 @@ public abstract class PausePage : MonoBehaviour
                 Plugin.Log.LogError("Building the " + e.Label + " page failed: " + ex);
                 if (page != null)
                 {
+                    if (page.openButton != null)
+                    {
+                        PauseButtons.Remove(pm, page.openButton.name);
+                        Destroy(page.openButton.gameObject);
+                    }
+
+                    if (page.anim != null)
+                    {
+                        Destroy(page.anim.gameObject);
+                    }
+
                     Destroy(page);
                 }
             }

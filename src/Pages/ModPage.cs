@@ -49,7 +49,13 @@ namespace MenuOverhaul
             c.pause = pm;
             Current = null;           // nothing is showing; the page is still being built
             try { c.BuildButton(); c.BuildPage(); Current = c; }
-            catch (Exception e) { Plugin.Log.LogError("Building the MODS menu failed: " + e); Destroy(c); }
+            catch (Exception e)
+            {
+                Plugin.Log.LogError("Building the MODS menu failed: " + e);
+                if (c.modsButton != null) { PauseButtons.Remove(pm, "Mods"); Destroy(c.modsButton.gameObject); }
+                if (c.anim != null) Destroy(c.anim.gameObject);
+                Destroy(c);
+            }
         }
 
         // ----- building --------------------------------------------------------------------
