@@ -208,10 +208,10 @@ namespace MenuOverhaul
             private static void Postfix()
             {
                 if (button == null || pause == null) return;
-                bool any = Pauser() != null;
-                if (any && !button.gameObject.activeSelf)
+                bool canDrop = Pauser() != null;
+                if (canDrop && !button.gameObject.activeSelf)
                     PauseButtons.Restore(pause, "DropOut");
-                else if (!any && button.gameObject.activeSelf)
+                else if (!canDrop && button.gameObject.activeSelf)
                     PauseButtons.Remove(pause, "DropOut");
             }
         }

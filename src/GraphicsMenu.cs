@@ -108,26 +108,26 @@ static class GraphicsMenu
          Chain(grid);
 
          var backdrop = page.parent;
-         var page2 = UnityEngine.Object.Instantiate(backdrop.gameObject, backdrop.parent, false);
-         page2.name = "GraphicsMask";
-         page2.transform.SetSiblingIndex(backdrop.GetSiblingIndex() + 1);
+         var graphicsMask = UnityEngine.Object.Instantiate(backdrop.gameObject, backdrop.parent, false);
+         graphicsMask.name = "GraphicsMask";
+         graphicsMask.transform.SetSiblingIndex(backdrop.GetSiblingIndex() + 1);
 
          // Starts hidden; OpenPage shows it.
-         Page = page2.GetComponent<CodeStateAnimation>();
+         Page = graphicsMask.GetComponent<CodeStateAnimation>();
          Page.state1 = true;
 
-         var gm = page2.transform.GetChild(0);
-         gm.name = "Graphics";
+         var graphics = graphicsMask.transform.GetChild(0);
+         graphics.name = "Graphics";
 
-         var title = gm.Find("GameObject/Text");
+         var title = graphics.Find("GameObject/Text");
          if (title != null) title.GetComponent<TMP_Text>().text = "GRAPHICS";
 
-         var g = gm.Find("Grid");
+         var g = graphics.Find("Grid");
 
          // Kept: Back and the row just before it.
          var back = g.Find("Back");
-         var crown = back != null && back.GetSiblingIndex() > 0 ? g.GetChild(back.GetSiblingIndex() - 1) : null;
-         var keep = new HashSet<Transform> { back, crown };
+         var beforeBack = back != null && back.GetSiblingIndex() > 0 ? g.GetChild(back.GetSiblingIndex() - 1) : null;
+         var keep = new HashSet<Transform> { back, beforeBack };
 
          BuildRows(g, g.Find("Shake"), 0);
          foreach (var r in rows) keep.Add(r.Button.transform.parent);
@@ -137,7 +137,7 @@ static class GraphicsMenu
             if (!keep.Contains(t)) strays.Add(t.gameObject);
          foreach (var s in strays) { s.SetActive(false); UnityEngine.Object.Destroy(s); }
 
-         foreach (var sel in page2.GetComponentsInChildren<SelectMe>(true))
+         foreach (var sel in graphicsMask.GetComponentsInChildren<SelectMe>(true))
             UnityEngine.Object.DestroyImmediate(sel);
 
          aa.SetParent(g, false);
@@ -145,7 +145,7 @@ static class GraphicsMenu
          Chain(grid);
 
          var aaButton = aa.GetComponentInChildren<OptionsButton>().GetComponent<Selectable>();
-         var arrows = gm.Find("Arrows");
+         var arrows = graphics.Find("Arrows");
          if (arrows != null)
          {
             var nav = aaButton.navigation;
@@ -194,7 +194,7 @@ static class GraphicsMenu
    /// <summary>Wires a grid's active rows into a column that wraps around.</summary>
    static void Chain(Transform grid)
    {
-      var rows = new List<Selectable>();
+      var column = new List<Selectable>();
       foreach (Transform c in grid)
       {
          if (!c.gameObject.activeSelf) continue;
@@ -202,16 +202,16 @@ static class GraphicsMenu
          var b = c.GetComponentInChildren<OptionsButton>();
          var sel = b != null ? b.GetComponent<Selectable>()
                              : c.GetComponentInChildren<Button>();
-         if (sel != null) rows.Add(sel);
+         if (sel != null) column.Add(sel);
       }
 
-      for (int i = 0; i < rows.Count; i++)
+      for (int i = 0; i < column.Count; i++)
       {
-         var nav = rows[i].navigation;
+         var nav = column[i].navigation;
          nav.mode = Navigation.Mode.Explicit;
-         nav.selectOnUp = rows[(i + rows.Count - 1) % rows.Count];
-         nav.selectOnDown = rows[(i + 1) % rows.Count];
-         rows[i].navigation = nav;
+         nav.selectOnUp = column[(i + column.Count - 1) % column.Count];
+         nav.selectOnDown = column[(i + 1) % column.Count];
+         column[i].navigation = nav;
       }
    }
 

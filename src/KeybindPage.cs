@@ -92,21 +92,21 @@ namespace MenuOverhaul
 			arrows = handler != null ? handler.transform.Find("Arrows") : null;
 			arrowLeft = Sel(arrows != null ? arrows.Find("Left") : null);
 			arrowRight = Sel(arrows != null ? arrows.Find("Right") : null);
-			Transform row = bottomRow != null ? FindButton(bottomRow, false) : null;
+			Transform keyButton = bottomRow != null ? FindButton(bottomRow, false) : null;
 			Transform label = bottomRow != null ? bottomRow.Find("Text (1)") : null;
-			if (bottomRow == null || topRow == null || spacing == null || reset == null || back == null || arrowLeft == null || row == null || label == null)
+			if (bottomRow == null || topRow == null || spacing == null || reset == null || back == null || arrowLeft == null || keyButton == null || label == null)
 			{
 				Plugin.Log.LogWarning("KEYBINDINGS isn't laid out as expected; left as the game made it.");
 				return;
 			}
-			Image img = row.GetComponent<Image>();
-			Button button = row.GetComponent<Button>();
+			Image img = keyButton.GetComponent<Image>();
+			Button button = keyButton.GetComponent<Button>();
 			if (img != null)
 			{
 				// The box is the colour the game gives KEYBINDING_BUTTON.
 				boxColor = img.color;
 			}
-			TMP_Text text = row.GetComponentInChildren<TMP_Text>(true);
+			TMP_Text text = keyButton.GetComponentInChildren<TMP_Text>(true);
 			if (text != null)
 			{
 				boxText = text.color;
@@ -153,15 +153,15 @@ namespace MenuOverhaul
 			}
 			Transform altCopy = FindButton(modeRow.transform, true);
 			if (altCopy != null) UnityEngine.Object.DestroyImmediate(altCopy.gameObject);
-			Transform desc = FindButton(modeRow.transform, false);
+			Transform plainCopy = FindButton(modeRow.transform, false);
 			// The copy still carries the game's own listener, so it has to be
 			// taken off before ours goes on or one click would do both.
-			Button desButton = desc.GetComponent<Button>();
-			desButton.onClick = new Button.ButtonClickedEvent();
-			desButton.onClick.AddListener(Toggle);
-			modeButton = desc.gameObject.AddComponent<OptionsButton>();
+			Button plainButton = plainCopy.GetComponent<Button>();
+			plainButton.onClick = new Button.ButtonClickedEvent();
+			plainButton.onClick.AddListener(Toggle);
+			modeButton = plainCopy.gameObject.AddComponent<OptionsButton>();
 			modeButton.values = new[] { "KEYBOARD" };
-			TMP_Text copyText = desc.GetComponentInChildren<TMP_Text>(true);
+			TMP_Text copyText = plainCopy.GetComponentInChildren<TMP_Text>(true);
 			if (copyText != null)
 			{
 				copyText.enableWordWrapping = false;
@@ -190,17 +190,17 @@ namespace MenuOverhaul
 				string action = r < ActionRows ? PadLayout.Labels[r] : "";
 				if (r < ActionRows)
 				{
-					GameObject name = UnityEngine.Object.Instantiate(label.gameObject, table, false);
-					name.name = "Label " + action;
-					RectTransform nr = (RectTransform)name.transform;
+					GameObject actionLabel = UnityEngine.Object.Instantiate(label.gameObject, table, false);
+					actionLabel.name = "Label " + action;
+					RectTransform nr = (RectTransform)actionLabel.transform;
 					nr.anchorMax = nr.anchorMin = new Vector2(0.5f, 0.5f);
 					nr.pivot = new Vector2(0f, 0.5f);
 					nr.anchoredPosition = new Vector2(-400f, Y(r));
-					name.GetComponent<TMP_Text>().text = action;
+					actionLabel.GetComponent<TMP_Text>().text = action;
 				}
 				for (int c = 0; c < 4; c++)
 				{
-					GameObject copy = UnityEngine.Object.Instantiate(row.gameObject, table, false);
+					GameObject copy = UnityEngine.Object.Instantiate(keyButton.gameObject, table, false);
 					copy.name = "Cell " + r + "," + c;
 					// A cell is only a picture of a button, so the game's own rebind,
 					// selection and button components are taken off it.
@@ -381,22 +381,22 @@ namespace MenuOverhaul
 			{
 				return;
 			}
-			Selectable own = FindButton(modeRow.transform, false).GetComponent<Selectable>();
+			Selectable mode = FindButton(modeRow.transform, false).GetComponent<Selectable>();
 			int last = keyboardRows.Count;
-			Link(own, back, keyboardRows[0][0], arrowLeft, arrowRight);
+			Link(mode, back, keyboardRows[0][0], arrowLeft, arrowRight);
 			for (int i = 0; i < last; i++)
 			{
 				Link(keyboardRows[i][0],
-					i > 0 ? keyboardRows[i - 1][0] : own,
+					i > 0 ? keyboardRows[i - 1][0] : mode,
 					i < last - 1 ? keyboardRows[i + 1][0] : reset,
 					keyboardRows[i][1], keyboardRows[i][1]);
 				Link(keyboardRows[i][1],
-					i > 0 ? keyboardRows[i - 1][1] : own,
+					i > 0 ? keyboardRows[i - 1][1] : mode,
 					i < last - 1 ? keyboardRows[i + 1][1] : back,
 					keyboardRows[i][0], keyboardRows[i][0]);
 			}
-			Link(reset, keyboardRows[last - 1][0], own, back, back);
-			Link(back, keyboardRows[last - 1][1], own, reset, reset);
+			Link(reset, keyboardRows[last - 1][0], mode, back, back);
+			Link(back, keyboardRows[last - 1][1], mode, reset, reset);
 		}
 
 		public static void Opened()

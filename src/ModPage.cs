@@ -98,8 +98,8 @@ namespace MenuOverhaul
         /// <summary>Adds a MODS button right below Keybindings and makes room for it.</summary>
         void BuildButton()
         {
-            var at = (RectTransform)pause.pauseAnim.transform;
-            var buttons = at.Find("Buttons");
+            var panel = (RectTransform)pause.pauseAnim.transform;
+            var buttons = panel.Find("Buttons");
             var keybindings = buttons != null ? buttons.Find("Keybindings") : null;
             if (keybindings == null) throw new Exception("no Keybindings button");
 
@@ -125,14 +125,14 @@ namespace MenuOverhaul
             ((RectTransform)go.transform).anchoredPosition = new Vector2(((RectTransform)keybindings).anchoredPosition.x, gapY - 40f);
 
             // The panel grows by one row, and the pause animation's positions shift with it.
-            at.sizeDelta += new Vector2(0, 80);
+            panel.sizeDelta += new Vector2(0, 80);
             var a = pause.pauseAnim;
             float step = 80 * Mathf.Sign(a.multiplier);
             a.multiplier += step;
             a.multiplier2 += step;
-            var p2 = at.anchoredPosition;
-            p2.y -= step;
-            at.anchoredPosition = p2;
+            var pos = panel.anchoredPosition;
+            pos.y -= step;
+            panel.anchoredPosition = pos;
             ref float b = ref baseY(a);
             b -= step;
 
@@ -211,7 +211,7 @@ namespace MenuOverhaul
             var infoRow = Instantiate((spacing ?? backItem).gameObject, grid, false);
             infoRow.name = "Info";
             foreach (Transform c in new List<Transform>(EnumerateChildren(infoRow.transform))) DestroyImmediate(c.gameObject);
-            var le = (RectTransform)infoRow.transform; le.sizeDelta = new Vector2(le.sizeDelta.x, 150f);
+            var infoRect = (RectTransform)infoRow.transform; infoRect.sizeDelta = new Vector2(infoRect.sizeDelta.x, 150f);
             var infoT = Instantiate(src.gameObject, infoRow.transform, false);
             var ir = (RectTransform)infoT.transform;
             ir.anchorMin = Vector2.zero; ir.anchorMax = Vector2.one; ir.pivot = new Vector2(.5f, .5f);

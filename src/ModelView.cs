@@ -236,12 +236,12 @@ namespace MenuOverhaul
                 }
                 else
                 {
-                    SpriteRenderer copy2 = child.AddComponent<SpriteRenderer>();
-                    copy2.sprite = sr.sprite;
-                    copy2.color = sr.color;
-                    copy2.flipX = sr.flipX;
-                    copy2.flipY = sr.flipY;
-                    copy2.sharedMaterial = sr.sharedMaterial;
+                    SpriteRenderer copySprite = child.AddComponent<SpriteRenderer>();
+                    copySprite.sprite = sr.sprite;
+                    copySprite.color = sr.color;
+                    copySprite.flipX = sr.flipX;
+                    copySprite.flipY = sr.flipY;
+                    copySprite.sharedMaterial = sr.sharedMaterial;
                 }
                 n++;
             }

@@ -421,14 +421,14 @@ internal static class Label
         if (text == null || mask == null || pm == null) return;
         // The pause manager ignores timescale (it reads unscaledDeltaTime), so the menu
         // fades in real time rather than with the game.
-        var co = target > 0 && pm.pauseAnim != null && !pm.pauseAnim.state1 ? 1f : 0f;
-        if (alpha <= 0 && co <= 0)
+        var want = target > 0 && pm.pauseAnim != null && !pm.pauseAnim.state1 ? 1f : 0f;
+        if (alpha <= 0 && want <= 0)
         {
             if (text.alpha != 0) text.alpha = 0;
             return;
         }
 
-        alpha = Mathf.MoveTowards(alpha, co, Time.unscaledDeltaTime * 6f);
+        alpha = Mathf.MoveTowards(alpha, want, Time.unscaledDeltaTime * 6f);
         text.alpha = alpha;
         // Centred above the menu, so it reads left-to-right like the heading and buttons.
         var s = mask.localScale;

@@ -232,11 +232,11 @@ public abstract class PausePage : MonoBehaviour
             {
                 if (Font == null)
                 {
-                    var label1 = t.GetComponentInChildren<TextMeshProUGUI>(true);
-                    if (label1 != null)
+                    var rowLabel = t.GetComponentInChildren<TextMeshProUGUI>(true);
+                    if (rowLabel != null)
                     {
-                        Font = label1.font;
-                        TextColour = label1.color;
+                        Font = rowLabel.font;
+                        TextColour = rowLabel.color;
                     }
                 }
 

@@ -22,21 +22,21 @@ namespace MenuOverhaul
 
             Button b = PauseButton(pm, "Quit");
             Transform panel = b != null ? b.transform.parent : null;
-            Transform extra = panel != null ? panel.Find("EditorConfirmation") : null;
+            Transform editorConfirm = panel != null ? panel.Find("EditorConfirmation") : null;
             Transform ed = panel != null ? panel.Find("Editor") : null;
 
-            if (b == null || extra == null)
+            if (b == null || editorConfirm == null)
             {
                 Plugin.Log.LogWarning("QUIT GAME confirm: buttons not found.");
                 return;
             }
 
             quit = b.gameObject;
-            editorSure = extra.gameObject;
+            editorSure = editorConfirm.gameObject;
             editor = ed != null ? ed.gameObject : null;
 
             GameObject template;
-            GameObject go = PauseButtons.Copy(extra.gameObject, "QuitConfirmation", out template);
+            GameObject go = PauseButtons.Copy(editorConfirm.gameObject, "QuitConfirmation", out template);
 
             go.SetActive(false);
             PauseButtons.Place(go, template, panel, quit.transform.GetSiblingIndex() + 1);

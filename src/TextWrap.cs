@@ -11,7 +11,7 @@ namespace MenuOverhaul
             if (t == null || string.IsNullOrEmpty(text) || width <= 0)
                 return text;
 
-            float so = t.fontSize;
+            float savedSize = t.fontSize;
             bool auto = t.enableAutoSizing;
             t.enableAutoSizing = false;
             t.fontSize = size;
@@ -26,7 +26,7 @@ namespace MenuOverhaul
             }
             finally
             {
-                t.fontSize = so;
+                t.fontSize = savedSize;
                 t.enableAutoSizing = auto;
             }
         }
@@ -131,7 +131,7 @@ namespace MenuOverhaul
 
         public static float Height(TMP_Text t, string text, float size)
         {
-            float so = t.fontSize;
+            float savedSize = t.fontSize;
             bool auto = t.enableAutoSizing;
             t.enableAutoSizing = false;
             t.fontSize = size;
@@ -141,7 +141,7 @@ namespace MenuOverhaul
             }
             finally
             {
-                t.fontSize = so;
+                t.fontSize = savedSize;
                 t.enableAutoSizing = auto;
             }
         }

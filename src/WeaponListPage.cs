@@ -139,9 +139,9 @@ namespace MenuOverhaul
             if (item < 0)
             {
                 title = cat.Name;
-                int on = 0; float odds = 0f;
-                foreach (Item i in cat.Items) { if (i.Toggle.isOn) on++; odds += Chance(i); }
-                line = cat.Toggle.isOn ? Join(on + " OF " + cat.Items.Count + " ON", ShowOdds ? Percent(odds) + " OF DROPS" : "") : "SWITCHED OFF"; return;
+                int on = 0; float share = 0f;
+                foreach (Item i in cat.Items) { if (i.Toggle.isOn) on++; share += Chance(i); }
+                line = cat.Toggle.isOn ? Join(on + " OF " + cat.Items.Count + " ON", ShowOdds ? Percent(share) + " OF DROPS" : "") : "SWITCHED OFF"; return;
             }
             Item it = cat.Items[item];
             title = it.Name + "  <size=70%><color=#999999>" + cat.Name + "</color></size>";
