@@ -113,8 +113,7 @@ namespace MenuOverhaul
 			}
 			if (button != null)
 			{
-				Color tint = boxColor * button.colors.highlightedColor;
-				selColor = tint;
+				selColor = boxColor * button.colors.highlightedColor;
 			}
 			selColor.a = 1f;
 

@@ -133,8 +133,7 @@ namespace MenuOverhaul
             var pos = panel.anchoredPosition;
             pos.y -= step;
             panel.anchoredPosition = pos;
-            ref float b = ref baseY(a);
-            b -= step;
+            baseY(a) -= step;
 
             // Put Mods in the navigation chain between Keybindings and the button below it.
             var kb = keybindings.GetComponent<Button>();

@@ -360,9 +360,8 @@ namespace MenuOverhaul
 
         static Texture2D NewTexture(int w, int h, string name)
         {
-            Texture2D t = new Texture2D(w, h, TextureFormat.RGBA32, false)
+            return new Texture2D(w, h, TextureFormat.RGBA32, false)
                 { wrapMode = TextureWrapMode.Clamp, name = name };
-            return t;
         }
 
         static Texture2D Done(Texture2D tex, Color[] px)
@@ -414,7 +413,7 @@ namespace MenuOverhaul
             px = new Color[FloorW * FloorH];
             for (int y = 0; y < FloorH; y++)
             {
-                float fy = Mathf.Lerp(-Margin, GroundAt, (y + 0.5f) / (float)FloorH);
+                float fy = Mathf.Lerp(-Margin, GroundAt, (y + 0.5f) / FloorH);
                 for (int x = 0; x < FloorW; x++)
                 {
                     float fx = -Margin + (1 + 2 * Margin) * (x + 0.5f) / FloorW;

@@ -72,8 +72,7 @@ internal static class PauseButtons
         var pos = panel.anchoredPosition;
         pos.y -= d;
         panel.anchoredPosition = pos;
-        ref var bby = ref baseY(a);
-        bby -= d;
+        baseY(a) -= d;
 
         // Splice into the up/down chain below 'after'.
         var above = after.GetComponent<Button>();
@@ -137,8 +136,7 @@ internal static class PauseButtons
         var pos = panel.anchoredPosition;
         pos.y += d;
         panel.anchoredPosition = pos;
-        ref var bby = ref baseY(a);
-        bby += d;
+        baseY(a) += d;
         foreach (var other in group.GetComponentsInChildren<Button>(true))
         {
             if (other == button)
@@ -203,8 +201,7 @@ internal static class PauseButtons
         var pos = panel.anchoredPosition;
         pos.y -= d;
         panel.anchoredPosition = pos;
-        ref var bby = ref baseY(a);
-        bby -= d;
+        baseY(a) -= d;
         if (nav.selectOnUp != null)
         {
             var nn = nav.selectOnUp.navigation;

@@ -112,8 +112,7 @@ namespace MenuOverhaul
         {
             private static bool Prefix()
             {
-                bool was = PauseManager.isPaused;
-                return !(was && Unconfirm(true));
+                return !(PauseManager.isPaused && Unconfirm(true));
             }
         }
     }

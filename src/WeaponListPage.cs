@@ -145,13 +145,11 @@ namespace MenuOverhaul
             }
             Item it = cat.Items[item];
             title = it.Name + "  <size=70%><color=#999999>" + cat.Name + "</color></size>";
-            string how;
-            if (!it.Toggle.isOn) how = "OFF";
-            else if (!cat.Toggle.isOn) how = "ITS CATEGORY IS OFF";
-            else if (Tickets(it) == 0) how = "NEVER DROPS";
-            else if (!ShowOdds) how = "ON";
-            else how = Percent(Chance(it)) + " OF DROPS  -  " + Tickets(it) + (Tickets(it) == 1 ? " TICKET" : " TICKETS") + " IN THE DRAW";
-            line = how;
+            if (!it.Toggle.isOn) line = "OFF";
+            else if (!cat.Toggle.isOn) line = "ITS CATEGORY IS OFF";
+            else if (Tickets(it) == 0) line = "NEVER DROPS";
+            else if (!ShowOdds) line = "ON";
+            else line = Percent(Chance(it)) + " OF DROPS  -  " + Tickets(it) + (Tickets(it) == 1 ? " TICKET" : " TICKETS") + " IN THE DRAW";
         }
         protected override string Hints(bool inList)
         {
