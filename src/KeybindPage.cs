@@ -218,7 +218,7 @@ namespace MenuOverhaul
 					RectTransform t = (RectTransform)copy.transform;
 					t.anchorMax = t.anchorMin = new Vector2(0.5f, 0.5f);
 					t.pivot = new Vector2(0.5f, 0.5f);
-					t.sizeDelta = new Vector2(ColumnWidth, r < ActionRows ? CellHeight : CellHeight);
+					t.sizeDelta = new Vector2(ColumnWidth, CellHeight);
 					t.anchoredPosition = new Vector2(X(c), r < ActionRows ? Y(r) : Y(r) - 15f);
 
 					cells[r, c] = copy.GetComponent<Image>();
@@ -284,7 +284,7 @@ namespace MenuOverhaul
 
 			for (int i = 0; i < tips.Length; i++)
 			{
-				tips[i] = SFQoL.Ui.Text(grid, "Tip " + i, "", 24f, new Color(0.6f, 0.6f, 0.6f), TextAlignmentOptions.Center);
+				tips[i] = SFQoL.Ui.Text(grid, "Tip " + i, "", 24f, SFQoL.Ui.Grey, TextAlignmentOptions.Center);
 				tips[i].font = label.GetComponent<TMP_Text>().font;
 				tips[i].rectTransform.anchoredPosition = new Vector2(0f, Y(BottomRow) - 110f - 30f * i);
 			}

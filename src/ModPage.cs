@@ -222,7 +222,7 @@ namespace MenuOverhaul
             info.enableAutoSizing = true;
             info.fontSizeMax = src.fontSize * 0.62f;
             info.fontSizeMin = src.fontSize * 0.35f;
-            info.color = new Color(.6f, .6f, .6f);
+            info.color = SFQoL.Ui.Grey;
             info.richText = true;
 
             DestroyImmediate(opt.gameObject);
@@ -436,7 +436,7 @@ namespace MenuOverhaul
                 {
                     var it = current.Items[r];
                     SetText(s.Label, it.Label);
-                    s.Label.color = it.IsHeader ? new Color(.6f, .6f, .6f) : labelColor;
+                    s.Label.color = it.IsHeader ? SFQoL.Ui.Grey : labelColor;
                     s.Button.gameObject.SetActive(!it.IsHeader);
                     if (!it.IsHeader)
                     {

@@ -34,7 +34,7 @@ namespace MenuOverhaul
         // Plugins whose settings are not listed.
         private static readonly HashSet<string> Hidden = new HashSet<string>
         {
-            "stickfight.menuoverhaul", "stickfight.spawnratechanger", "stickfight.weaponframework",
+            Plugin.Guid, "stickfight.spawnratechanger", Pages.FrameworkGuid,
         };
 
         public static List<ModInfo> Collect()

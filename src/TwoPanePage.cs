@@ -198,7 +198,7 @@ namespace MenuOverhaul
         protected string WrapPreview(string text)
         {
             if (PreviewText == null || string.IsNullOrEmpty(text)) return text;
-            return TextWrap.Balance(PreviewText, text, PreviewText.fontSize, 510f);
+            return TextWrap.Balance(PreviewText, text, PreviewText.fontSize, PreviewW);
         }
 
         // Assembles the preview body: stats on their own line, then the note in caps with
