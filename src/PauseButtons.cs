@@ -9,7 +9,7 @@ namespace MenuOverhaul;
 /// The side-panel buttons of the pause panel: a button is a stripped copy of Keybindings, placed
 /// into the panel's button group with room made for it, the panel grown to fit and the up/down
 /// chain routed through it.
-/// NON-ROBUST, on the game: it knows about the pause panel's layout (a "Buttons" group holding a
+/// It depends on the game: it knows about the pause panel's layout (a "Buttons" group holding a
 /// "Keybindings" button) and where CodeStateAnimation keeps its resting position. The strip check
 /// is by the game's assembly, so anything the game adds per button comes off the copy as well.
 /// </summary>

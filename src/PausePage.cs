@@ -15,7 +15,7 @@ namespace MenuOverhaul;
 /// only its shell (its frame and back button), then puts an empty Content box in it for the
 /// page's own contents. Register() the type in Plugin and the side-panel button, the page itself,
 /// opening and closing are wired up for it.
-/// NON-ROBUST, on the game: the clone is stripped of every game component that isn't a
+/// It depends on the game: the clone is stripped of every game component that isn't a
 /// CodeStateAnimation, CodeAnimation or OrigoMeBro, and the layout is found by child names
 /// ("Options", "Grid", "Back"), so a change to the Options panel shows up here.
 /// </summary>

@@ -31,7 +31,7 @@ namespace MenuOverhaul
             }
         }
 
-        // Break after a full stop or question or exclaimation mark.
+        // Break after a full stop or question or exclamation mark.
 
         private static List<string> Sentences(string text)
         {
